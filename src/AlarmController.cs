@@ -43,7 +43,7 @@ namespace CyveVia.Controllers
                 string sqlActiefUpdate = "UPDATE Alarm SET actief = 0 WHERE sensor_id = @SensorId";
                 _dbConnection.Execute(sqlActiefUpdate, alarmParam);
                 
-                if (listWhereAlarmHaveSensorIDanGroterDan.Count == 0 || listWhereAlarmHaveSensorIDanKleinerDan.Count == 0)
+                if ((alarmParam.GroterDan ? listWhereAlarmHaveSensorIDanGroterDan : listWhereAlarmHaveSensorIDanKleinerDan).Count == 0)
                 {
                     alarmParam.AanmaakDatum = System.DateTime.Now;
                     alarmParam.UpdateDatum = System.DateTime.Now;

@@ -36,16 +36,16 @@ namespace CyveVia.Controllers
 
             if (EmailExist(gebruikerParam.Email)) return BadRequest(new {message = "Email adres bestaat al"});
             
-            if(Rol.Exist(gebruikerParam.Email)) return BadRequest(new {message = "Rol bestaat niet"});
+            if(!Rol.Exist(gebruikerParam.Rol)) return BadRequest(new {message = "Rol bestaat niet"});
             
             _authService.Register(gebruikerParam);
             return Ok(gebruikerParam);
         }
         
-        private bool EmailExist(string email) // Check of het opgegeven emailadres al voorkomt in de database
+        private bool EmailExist(string email, int id = 0) // Check of het opgegeven emailadres al voorkomt bij een andere gebruiker in de database
         {
-            string sql = "SELECT * FROM Gebruiker WHERE email = @Email";
-            if (_dbConnection.Query<Gebruiker>(sql, new {Email = email}).Count() == 1) return true;
+            string sql = "SELECT * FROM Gebruiker WHERE email = @Email AND gebruiker_id <> @Id";
+            if (_dbConnection.Query<Gebruiker>(sql, new {Email = email, Id = id}).Count() == 1) return true;
             return false;
         }
       
@@ -93,7 +93,7 @@ namespace CyveVia.Controllers
         [HttpDelete("delete/{id}")]
         public async Task<ActionResult<IEnumerable<string>>> DeleteGebruiker(int id)
         {
-            string sql = "DELETE FROM `gebruiker` WHERE `gebruiker_id` = @Id";
+            string sql = "DELETE FROM `Gebruiker` WHERE `gebruiker_id` = @Id";
             var delete = _dbConnection.Execute(sql, new {Id = id});
             return Ok();
         }
@@ -108,7 +108,7 @@ namespace CyveVia.Controllers
         [HttpPut]
         public async Task<IActionResult> UpdateGebruiker(Gebruiker gebruiker)
         {
-            if (EmailExist(gebruiker.Email)) return BadRequest(new {message = "Email adres bestaat al"});
+            if (EmailExist(gebruiker.Email, gebruiker.Id)) return BadRequest(new {message = "Email adres bestaat al"});
             
             if (gebruiker.Wachtwoord != null)
             {

@@ -29,7 +29,7 @@ namespace CyveVia.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<Logboek>>> GetAllLogboeken()
         {
-            string sql = "SELECT l.logboek_id Id, l.gebruiker_id GebruikerId, l.pers_programma_id PersProgrammaId, l.druiven_soort_id DruivensoortId, l.opmerkingen Opmerking, l.vat_id Id, l.aanmaak_datum AanmaakDatum, l.update_datum UpdateDatum, l.eind_datum EindDatum, " +
+            string sql = "SELECT l.logboek_id Id, l.gebruiker_id GebruikerId, l.pers_programma_id PersProgrammaId, l.druiven_soort_id DruivensoortId, l.opmerkingen Opmerking, l.vat_id VatId, l.aanmaak_datum AanmaakDatum, l.update_datum UpdateDatum, l.eind_datum EindDatum, " +
                           "v.vat_id as Id, v.label as Label, v.opmerking as Opmerking, v.beschikbaar ,  Beschikbaar, v.online as Online, v.aanmaak_datum as AanmaakDatum, v.update_datum as UpdateDatum," +
                           "g.gebruiker_id Id, g.email Email, g.voornaam Voornaam, g.achternaam Achternaam, g.telefoonnummer Telefoonnummer, g.rol Rol, g.aanmaak_datum AanmaakDatum, g.actief Actief," +
                           "p.pers_programma_id Id, p.omschrijving Omschrijving, p.aanmaak_datum AanmaakDatum, p.update_datum UpdateDatum," +

@@ -62,7 +62,7 @@ namespace CyveVia.Controllers
             string sql = "INSERT INTO Vat (label, opmerking, beschikbaar, online, aanmaak_datum, raspi_id, poort_id, update_datum, manueel) Values (@Label, @Opmerking, @Beschikbaar, @Online, @AanmaakDatum, @RaspiId, @PoortId, @UpdateDatum, @Manueel); SELECT LAST_INSERT_ID();";
             int rowId = _dbConnection.Query<int>(sql, vatParam).Single();
             
-            sql = "SELECT *, aanmaak_datum AanmaakDatum, update_datum UpdateDatum FROM Vat WHERE vat_id = @Id";
+            sql = "SELECT *, vat_id Id, aanmaak_datum AanmaakDatum, raspi_id RaspiId, poort_id PoortId, update_datum UpdateDatum FROM Vat WHERE vat_id = @Id";
             Vat createdVat = _dbConnection.Query<Vat>(sql, new { Id = rowId }).SingleOrDefault();
             return Ok(createdVat);
         }
