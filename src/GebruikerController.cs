@@ -90,6 +90,7 @@ namespace CyveVia.Controllers
                 "administrator"
             };
         }
+        [Authorize]
         [HttpDelete("delete/{id}")]
         public async Task<ActionResult<IEnumerable<string>>> DeleteGebruiker(int id)
         {
@@ -97,6 +98,7 @@ namespace CyveVia.Controllers
             var delete = _dbConnection.Execute(sql, new {Id = id});
             return Ok();
         }
+        [Authorize]
         [HttpPut("archiveer")]
         public async Task<IActionResult> ArchiveerGebruiker([FromBody] Gebruiker gebruiker)
         {
@@ -105,6 +107,7 @@ namespace CyveVia.Controllers
             return Ok("");
         }
       
+        [Authorize]
         [HttpPut]
         public async Task<IActionResult> UpdateGebruiker(Gebruiker gebruiker)
         {

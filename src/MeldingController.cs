@@ -31,7 +31,7 @@ namespace CyveVia.Controllers
         {
             string responseMessage = "";
             //get melding
-            string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig,\r\n                                g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.actief Actief, g.aanmaak_datum AanmaakDatum,\r\n                                a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
+            string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig,\r\n                                g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.telefoonnummer Telefoonnummer, g.actief Actief, g.aanmaak_datum AanmaakDatum,\r\n                                a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
                           " FROM Melding AS m" +
                           " LEFT JOIN Gebruiker AS g on g.gebruiker_id = m.gebruiker_id" +
                           " LEFT JOIN Alarm AS a on a.alarm_id = m.alarm_id" +
@@ -47,6 +47,7 @@ namespace CyveVia.Controllers
                 c.Alarm = alarm;
                 return c;
                 }, param: new { AlarmId = alarmId }, splitOn: "Id, Id, Id, Id, Id").FirstOrDefault();
+            if (melding == null) return NotFound();
 
             //get webinstellingen
             sql = "SELECT web_instelling_id Id, naam Naam, waarde Waarde FROM Web_instelling;";
@@ -82,7 +83,7 @@ namespace CyveVia.Controllers
                 var from = new Twilio.Types.PhoneNumber(webInstellingen[4].Waarde);
 
                 var message = MessageResource.Create(
-                    new Twilio.Types.PhoneNumber("+32400000000"),
+                    new Twilio.Types.PhoneNumber(melding.Gebruiker.Telefoonnummer),
                     from: from,
                     body: boodschap
                     );
@@ -116,6 +117,7 @@ namespace CyveVia.Controllers
         {
             string sql = "SELECT melding_id Id, alarm_id AlarmId,bevestig FROM Melding WHERE melding_id = @Id";
             var melding = _dbConnection.Query<Melding>(sql, new { Id = id }).FirstOrDefault();
+            if (melding == null) return NotFound();
 
             if(melding.Bevestig == false)
             {

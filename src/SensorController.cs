@@ -67,6 +67,7 @@ namespace CyveVia.Controllers
         [HttpPost("multipleStatusUpdate")]
         public async Task<IActionResult> UpdateSensoren([FromBody] List<Sensor> sensoren)
         {
+            if (sensoren.Count == 0) return Ok("");
             var sql = "SELECT beschikbaar FROM Vat WHERE vat_id = @VatId";
             var actief = _dbConnection.Query<bool>(sql, new { VatId = sensoren[0].VatId }).FirstOrDefault();
 

@@ -68,7 +68,7 @@ namespace CyveVia.Controllers
                 return BadRequest(new { message = "Gebruiker zijn account is niet actief" });
 
                 toezichthouderParam.Niveau = 0;
-                toezichthouderParam.EindDatum = toezichthouderParam.EindDatum.AddDays(1.0);
+                toezichthouderParam.EindDatum = toezichthouderParam.EindDatum.Value.AddDays(1.0);
                 sql = @"INSERT INTO Toezichthouder (niveau, gebruiker_id, start_datum, eind_datum) VALUES (@Niveau, @GebruikerId, @StartDatum, @EindDatum); SELECT LAST_INSERT_ID()";
                 int id = _dbConnection.Query<int>(sql, toezichthouderParam).Single();
                 
@@ -102,7 +102,7 @@ namespace CyveVia.Controllers
                 if(actief == false)
                 return BadRequest(new { message = "Gebruiker zijn account is niet actief" });
 
-            toezichthouderParam.EindDatum = toezichthouderParam.EindDatum.AddDays(1.0);
+            toezichthouderParam.EindDatum = toezichthouderParam.EindDatum.Value.AddDays(1.0);
             sql = @"UPDATE Toezichthouder SET gebruiker_id = @GebruikerId, start_datum = @StartDatum, eind_datum = @EindDatum WHERE toezichthouder_id = @Id;";
 
             _dbConnection.Execute(sql, toezichthouderParam);

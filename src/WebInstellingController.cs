@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Dapper;
@@ -38,6 +39,7 @@ namespace CyveVia.Controllers
             return instellingen;
         }
 
+        [Authorize]
         [HttpPut]
         public async Task<IActionResult> UpdateWebInstellingen(List<WebInstelling> webInstellingen)
         {
@@ -88,7 +90,7 @@ namespace CyveVia.Controllers
                     {
                         TwilioClient.Init(webInstellingen[3].Waarde, webInstellingen[1].Waarde);
 
-                        PhoneNumber to = new PhoneNumber("+32470000000");
+                        PhoneNumber to = new PhoneNumber(gebruiker.Telefoonnummer);
                         PhoneNumber from = new PhoneNumber(webInstellingen[4].Waarde);
                         var message = MessageResource.Create(
                             to,

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -67,6 +68,7 @@ namespace CyveVia.Tests
         {
             SetWebInstellingen("", "", "", "");
             var instellingen = await _admin.GetFromJsonAsync<List<WebInstelling>>("api/WebInstelling");
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().PutAsJsonAsync("api/WebInstelling", instellingen)).StatusCode);
             async Task<string> Save() => await CellarApi.Text(await _admin.PutAsJsonAsync("api/WebInstelling", instellingen));
             Assert.Equal("Er zijn geen aanpassingen gebeurt.", await Save());
 
@@ -79,8 +81,8 @@ namespace CyveVia.Tests
             (instellingen[1].Waarde, instellingen[3].Waarde, instellingen[4].Waarde) = ("wrong", Sid, Number);
             Assert.Equal("Twilio Sleutel of SID of telefoonnummer zijn incorrect!", await Save());
             instellingen[1].Waarde = Token;
-            Assert.Contains("Check je telefoon", await Save());
-            Assert.Equal(Number, Field(Outbox().Last(), "from"));
+            Assert.Contains("Check je telefoon (+32400000000)", await Save());
+            Assert.Equal(("+32400000000", Number), (Field(Outbox().Last(), "to"), Field(Outbox().Last(), "from")));
 
             var saved = await _admin.GetFromJsonAsync<List<WebInstelling>>("api/WebInstelling");
             Assert.Equal(new[] {Key, Token, Sid, Number}, new[] {0, 1, 3, 4}.Select(i => saved[i].Waarde));

@@ -71,6 +71,7 @@ namespace CyveVia.Tests
             Assert.Equal("Piet", (await _admin.GetFromJsonAsync<Gebruiker>("api/Gebruiker/" + gebruiker.Id)).Voornaam);
 
             var withPassword = new {gebruiker.Id, gebruiker.Email, gebruiker.Voornaam, gebruiker.Achternaam, gebruiker.Rol, gebruiker.Telefoonnummer, wachtwoord = "nieuw"};
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().PutAsJsonAsync("api/Gebruiker", withPassword)).StatusCode);
             (await _admin.PutAsJsonAsync("api/Gebruiker", withPassword)).EnsureSuccessStatusCode();
             Assert.Equal(HttpStatusCode.OK, (await SignIn(gebruiker.Email, "nieuw")).StatusCode);
 
@@ -82,6 +83,7 @@ namespace CyveVia.Tests
         public async Task Archive_RefusesSignInUntilReactivated()
         {
             var gebruiker = await Register();
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().PutAsJsonAsync("api/Gebruiker/archiveer", gebruiker)).StatusCode);
             await _admin.PutAsJsonAsync("api/Gebruiker/archiveer", gebruiker);
             Assert.Contains("Gebruiker is op inactive gezet.", await CellarApi.Text(await SignIn(gebruiker.Email, "geheim")));
             var archived = await _api.SignedIn(gebruiker.Email, "geheim").PostAsJsonAsync("api/Gebruiker/create", NewUser());
@@ -96,6 +98,7 @@ namespace CyveVia.Tests
         public async Task Delete_RemovesTheUser()
         {
             var gebruiker = await Register();
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().DeleteAsync("api/Gebruiker/delete/" + gebruiker.Id)).StatusCode);
             await _admin.DeleteAsync("api/Gebruiker/delete/" + gebruiker.Id);
             Assert.Equal(HttpStatusCode.NoContent, (await _admin.GetAsync("api/Gebruiker/" + gebruiker.Id)).StatusCode);
         }

@@ -8,7 +8,7 @@ namespace CyveVia.Models
         public int Niveau { get; set; }
         public int? GebruikerId { get; set; }
         public DateTime? StartDatum { get; set; }
-        public DateTime EindDatum { get; set; }
+        public DateTime? EindDatum { get; set; }
         public Gebruiker Gebruiker { get; set; }
     }
 }
