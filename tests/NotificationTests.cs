@@ -82,7 +82,8 @@ namespace CyveVia.Tests
             Assert.Equal("Twilio Sleutel of SID of telefoonnummer zijn incorrect!", await Save());
             instellingen[1].Waarde = Token;
             Assert.Contains("Check je telefoon (+32400000000)", await Save());
-            Assert.Equal(("+32400000000", Number), (Field(Outbox().Last(), "to"), Field(Outbox().Last(), "from")));
+            var sms = Outbox().Last();
+            Assert.Equal(("+32400000000", Number), (Field(sms, "to"), Field(sms, "from")));
 
             var saved = await _admin.GetFromJsonAsync<List<WebInstelling>>("api/WebInstelling");
             Assert.Equal(new[] {Key, Token, Sid, Number}, new[] {0, 1, 3, 4}.Select(i => saved[i].Waarde));
