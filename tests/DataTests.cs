@@ -10,7 +10,7 @@ using CyveVia.Models;
 
 namespace CyveVia.Tests
 {
-    // Jobs D1-D15: the cellar's data.
+    // The cellar's data.
     public class DataTests : IClassFixture<CellarApi>
     {
         private readonly CellarApi _api;
@@ -24,7 +24,7 @@ namespace CyveVia.Tests
 
         private Task<List<T>> Get<T>(string url) => _client.GetFromJsonAsync<List<T>>(url);
 
-        [Theory] // D1-D4
+        [Theory]
         [InlineData("Druivensoort", "naam")]
         [InlineData("Wijnsoort", "naam")]
         [InlineData("PersProgramma", "omschrijving")]
@@ -39,19 +39,19 @@ namespace CyveVia.Tests
             Assert.DoesNotContain(await Get<JsonElement>("api/" + controller), e => e.GetProperty("id").GetInt32() == id);
         }
 
-        [Fact] // D5
+        [Fact]
         public async Task ListsThePorts()
         {
             Assert.Equal(new[] {1, 2, 3, 4}, (await Get<RaspiPoort>("api/RaspiPoort")).Select(p => p.Poort));
         }
 
-        [Fact] // D6
+        [Fact]
         public async Task ListsTheSensorTypes()
         {
             Assert.Contains(await Get<SensorType>("api/Sensortype"), t => t.Naam == "Temperatuur" && t.Eenheid == "°C" && t.TijdsIntervalSec == 60);
         }
 
-        [Fact] // D7
+        [Fact]
         public async Task Vat_IsCreatedListedWithMicroAndPortAndDeleted()
         {
             var raspiId = _api.Query<int>("INSERT INTO Raspi (naam, ip) VALUES ('pi', '127.0.0.1'); SELECT LAST_INSERT_ID()").Single();
@@ -65,7 +65,7 @@ namespace CyveVia.Tests
             Assert.DoesNotContain(await Get<Vat>("api/Vat"), v => v.Id == vat.Id);
         }
 
-        [Fact] // D8
+        [Fact]
         public async Task Sensor_IsCreatedListedWithVatAndTypeAndDeleted()
         {
             var vat = await _api.NewVat(_client);
@@ -78,7 +78,7 @@ namespace CyveVia.Tests
             Assert.Empty(await Get<Sensor>("api/Sensor/byVatId/" + vat.Id));
         }
 
-        [Fact] // D9
+        [Fact]
         public async Task SensorStatus_ChangesOnlyWhileTheVatIsAvailable()
         {
             var vat = await _api.NewVat(_client);
@@ -90,7 +90,7 @@ namespace CyveVia.Tests
             Assert.Contains("Vat is al in gebruik", await CellarApi.Text(await _client.PostAsJsonAsync("api/Sensor/multipleStatusUpdate", update)));
         }
 
-        [Fact] // D10
+        [Fact]
         public async Task Alarm_IsUpdatedPerDirectionAndTheOtherTurnsInactive()
         {
             var sensorId = _api.NewSensor((await _api.NewVat(_client)).Id);
@@ -101,7 +101,7 @@ namespace CyveVia.Tests
             Assert.Equal(new[] {(30.0, true, false), (5.0, false, true)}, alarms);
         }
 
-        [Fact] // D10
+        [Fact]
         public async Task StandaardAlarms_AreTheOnesTheDevicesWrote()
         {
             var (_, alarmId, _) = await _api.NewMelding(_client, "standaard");
@@ -112,7 +112,7 @@ namespace CyveVia.Tests
             Assert.DoesNotContain(standaard, a => a.SensorId == sensorId);
         }
 
-        [Fact] // D11
+        [Fact]
         public async Task Logboek_IsListedWithVatUserPressProgrammeAndGrape()
         {
             var vat = await _api.NewVat(_client);
@@ -125,7 +125,7 @@ namespace CyveVia.Tests
             Assert.Equal((vat.Id, vat.Label, CellarApi.Admin, "zacht", "Merlot"), (entry.VatId, entry.Vat.Label, entry.Gebruiker.Email, entry.PersProgramma.Omschrijving, entry.Druivensoort.Naam));
         }
 
-        [Fact] // D12
+        [Fact]
         public async Task Melding_IsListedAndConfirmedOnce()
         {
             var (meldingId, _, vat) = await _api.NewMelding(_client, "Te warm");
@@ -135,7 +135,7 @@ namespace CyveVia.Tests
             Assert.Equal("Melding was al bevestigd", await CellarApi.Text(await _client.PutAsync("api/Melding/bevestigMelding/" + meldingId, null)));
         }
 
-        [Fact] // D13
+        [Fact]
         public async Task Toezichthouder_IsPlannedListedMovedAndDeleted()
         {
             var today = DateTime.Today;
@@ -150,7 +150,7 @@ namespace CyveVia.Tests
             Assert.DoesNotContain(await Get<Toezichthouder>("api/Toezichthouder"), t => t.Id == id);
         }
 
-        [Fact] // D13
+        [Fact]
         public async Task Toezichthouder_IsRefusedForAnInactiveUser()
         {
             var gebruikerId = _api.Query<int>("INSERT INTO Gebruiker (email, actief) VALUES (@email, 0); SELECT LAST_INSERT_ID()", new {email = Guid.NewGuid() + "@cyvevia.example"}).Single();
@@ -158,7 +158,7 @@ namespace CyveVia.Tests
             Assert.Contains("Gebruiker zijn account is niet actief", await CellarApi.Text(refused));
         }
 
-        [Fact] // D14
+        [Fact]
         public async Task ListsTheWebSettingsInTheOrderTheCodeReadsThem()
         {
             var instellingen = await Get<WebInstelling>("api/WebInstelling");
@@ -166,7 +166,7 @@ namespace CyveVia.Tests
             Assert.Equal("http://localhost:5000", instellingen[2].Waarde);
         }
 
-        [Fact] // D15
+        [Fact]
         public async Task ListsUsersAndRoles()
         {
             Assert.Contains(await Get<Gebruiker>("api/Gebruiker"), g => g.Id == 1 && g.Email == CellarApi.Admin);

@@ -12,7 +12,7 @@ using CyveVia.Models;
 
 namespace CyveVia.Tests
 {
-    // Jobs N1-N2: mail and SMS, through the stub that run.sh starts with these values.
+    // Mail and SMS, through the stub that run.sh starts with these values.
     public class NotificationTests : IClassFixture<CellarApi>
     {
         private const string Key = "SG.stub-key", Token = "stub-token", Sid = "ACstub", Number = "+32400000001";
@@ -38,7 +38,7 @@ namespace CyveVia.Tests
 
         private static string Field(JsonElement message, string name) => message.GetProperty(name).ToString();
 
-        [Fact] // N1
+        [Fact]
         public async Task NieuweMelding_IsMailedAndTextedWhenBothServicesAreSet()
         {
             SetWebInstellingen(Key, Token, Sid, Number);
@@ -53,7 +53,7 @@ namespace CyveVia.Tests
             Assert.All(sent, m => Assert.Contains("Temperatuur te hoog", Field(m, "text")));
         }
 
-        [Fact] // N1
+        [Fact]
         public async Task NieuweMelding_SendsNothingWhenTheSettingsAreEmpty()
         {
             SetWebInstellingen("", "", "", "");
@@ -63,7 +63,7 @@ namespace CyveVia.Tests
             Assert.Equal(before, Outbox().Count);
         }
 
-        [Fact] // N2
+        [Fact]
         public async Task WebInstellingen_AreTestedBeforeTheyAreSaved()
         {
             SetWebInstellingen("", "", "", "");

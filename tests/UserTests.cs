@@ -8,7 +8,7 @@ using CyveVia.Models;
 
 namespace CyveVia.Tests
 {
-    // Jobs U1-U6: users, sign-in and the logbook.
+    // Users, sign-in and the logbook.
     public class UserTests : IClassFixture<CellarApi>
     {
         private readonly CellarApi _api;
@@ -31,7 +31,7 @@ namespace CyveVia.Tests
         private Task<HttpResponseMessage> SignIn(string email, string wachtwoord) =>
             _api.CreateClient().PostAsJsonAsync("api/Gebruiker/authenticate", new {email, wachtwoord});
 
-        [Fact] // U1
+        [Fact]
         public async Task SignIn_AnswersTheUserForTheRightPasswordOnly()
         {
             var signedIn = await SignIn(CellarApi.Admin, "admin");
@@ -41,7 +41,7 @@ namespace CyveVia.Tests
             Assert.Contains("Email of wachtwoord is incorrect.", await CellarApi.Text(refused));
         }
 
-        [Fact] // U2
+        [Fact]
         public async Task Register_NeedsASignedInUser()
         {
             var anonymous = await _api.CreateClient().PostAsJsonAsync("api/Gebruiker/create", NewUser());
@@ -54,7 +54,7 @@ namespace CyveVia.Tests
             Assert.Equal(HttpStatusCode.OK, (await SignIn(gebruiker.Email, "geheim")).StatusCode);
         }
 
-        [Fact] // U2
+        [Fact]
         public async Task Register_RefusesIncompleteDataAnExistingEmailAndAnUnknownRole()
         {
             Assert.Contains("Gegevens onvolledig", await CellarApi.Text(await _admin.PostAsJsonAsync("api/Gebruiker/create", NewUser(telefoonnummer: null))));
@@ -62,7 +62,7 @@ namespace CyveVia.Tests
             Assert.Contains("Rol bestaat niet", await CellarApi.Text(await _admin.PostAsJsonAsync("api/Gebruiker/create", NewUser(rol: "baas"))));
         }
 
-        [Fact] // U3
+        [Fact]
         public async Task Edit_KeepsTheOwnEmailAndChangesThePassword()
         {
             var gebruiker = await Register();
@@ -79,7 +79,7 @@ namespace CyveVia.Tests
             Assert.Contains("Email adres bestaat al", await CellarApi.Text(await _admin.PutAsJsonAsync("api/Gebruiker", gebruiker)));
         }
 
-        [Fact] // U4
+        [Fact]
         public async Task Archive_RefusesSignInUntilReactivated()
         {
             var gebruiker = await Register();
@@ -94,7 +94,7 @@ namespace CyveVia.Tests
             Assert.Equal(HttpStatusCode.OK, (await SignIn(gebruiker.Email, "geheim")).StatusCode);
         }
 
-        [Fact] // U5
+        [Fact]
         public async Task Delete_RemovesTheUser()
         {
             var gebruiker = await Register();
@@ -103,7 +103,7 @@ namespace CyveVia.Tests
             Assert.Equal(HttpStatusCode.NoContent, (await _admin.GetAsync("api/Gebruiker/" + gebruiker.Id)).StatusCode);
         }
 
-        [Theory] // U6
+        [Theory]
         [InlineData(true)]
         [InlineData(false)]
         public async Task Logboek_TakesTheVatAndItsSensorsFollowManueel(bool manueel)
@@ -117,7 +117,7 @@ namespace CyveVia.Tests
             Assert.Equal(new[] {(false, manueel, !manueel)}, state);
         }
 
-        [Fact] // U6
+        [Fact]
         public async Task Logboek_RefusesIncompleteDataATakenVatAndNoSignIn()
         {
             var vat = await _api.NewVat(_admin);
