@@ -27,7 +27,7 @@ namespace CyveVia.Controllers
         }
 
         [HttpGet("nieuweMelding/{alarmId}")]
-        public async Task<IActionResult> GetNieuweAlarmen(int alarmId)
+        public async Task<IActionResult> GetNieuweMelding(int alarmId)
         {
             string responseMessage = "";
             //get melding
@@ -40,12 +40,12 @@ namespace CyveVia.Controllers
                         " WHERE m.alarm_id = @AlarmId ORDER BY m.aanmaak_datum DESC";
             
 
-            Melding melding = _dbConnection.Query<Melding, Gebruiker, Alarm,Sensor, Vat, Melding>(sql, (c, gebruiker, alarm, sensor, vat) => {
-                c.Gebruiker = gebruiker;
+            Melding melding = _dbConnection.Query<Melding, Gebruiker, Alarm,Sensor, Vat, Melding>(sql, (melding, gebruiker, alarm, sensor, vat) => {
+                melding.Gebruiker = gebruiker;
                 sensor.Vat = vat;
                 alarm.Sensor=sensor;
-                c.Alarm = alarm;
-                return c;
+                melding.Alarm = alarm;
+                return melding;
                 }, param: new { AlarmId = alarmId }, splitOn: "Id, Id, Id, Id, Id").FirstOrDefault();
             if (melding == null) return NotFound();
 

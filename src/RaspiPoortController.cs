@@ -26,7 +26,7 @@ namespace CyveVia.Controllers
         /// </summary>
         /// <returns>An <see cref="IActionResult" /> containing the poorten.</returns>
         [HttpGet]
-        public async Task<ActionResult<IEnumerable<RaspiPoort>>> GetAllMicrocontrollers()
+        public async Task<ActionResult<IEnumerable<RaspiPoort>>> GetAllRaspiPoorten()
         {
             return _dbConnection.Query<RaspiPoort>("SELECT `poort_id` Id, `poort` FROM `Raspi_poort`").ToList();
         }
