@@ -44,7 +44,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<string>>> DeleteDruivensoort(int id)
         {
             string sql = "DELETE FROM `Druivensoort` WHERE `druiven_soort_id` = @Id";
-            var delete = _dbConnection.Execute(sql, new {Id = id});
+            _dbConnection.Execute(sql, new {Id = id});
             return Ok();
         }
 

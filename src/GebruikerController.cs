@@ -95,7 +95,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<string>>> DeleteGebruiker(int id)
         {
             string sql = "DELETE FROM `Gebruiker` WHERE `gebruiker_id` = @Id";
-            var delete = _dbConnection.Execute(sql, new {Id = id});
+            _dbConnection.Execute(sql, new {Id = id});
             return Ok();
         }
         [Authorize]

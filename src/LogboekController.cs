@@ -72,7 +72,7 @@ namespace CyveVia.Controllers
 
             sql = "INSERT INTO Logboek (gebruiker_id, pers_programma_id, druiven_soort_id, opmerkingen, vat_id, aanmaak_datum, update_datum, eind_datum, wijnsoort_id, manueel) VALUES (@GebruikerId, @PersProgrammaId, @DruivensoortId, @Opmerking, @VatId, @AanmaakDatum, @UpdateDatum, @EindDatum, @WijnsoortId, @Manueel);";
 
-            int affectedRows = _dbConnection.Execute(sql, logboekParam);
+            _dbConnection.Execute(sql, logboekParam);
 
             if (logboekParam.Manueel == true)
             {

@@ -29,7 +29,6 @@ namespace CyveVia.Controllers
         [HttpGet("nieuweMelding/{alarmId}")]
         public async Task<IActionResult> GetNieuweMelding(int alarmId)
         {
-            string responseMessage = "";
             //get melding
             string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig,\r\n                                g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.telefoonnummer Telefoonnummer, g.actief Actief, g.aanmaak_datum AanmaakDatum,\r\n                                a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
                           " FROM Melding AS m" +
@@ -82,7 +81,7 @@ namespace CyveVia.Controllers
                 var boodschap = "Dag " + melding.Gebruiker.Voornaam + "\n Er is een nieuw melding over " + melding.Alarm.Sensor.Vat.Label + " \nBoodschap: " + melding.Boodschap + "\n Bevestig de melding indien hij opgelost is!" + webInstellingen[2].Waarde + "/bevestig-melding/" + melding.Id;
                 var from = new Twilio.Types.PhoneNumber(webInstellingen[4].Waarde);
 
-                var message = MessageResource.Create(
+                MessageResource.Create(
                     new Twilio.Types.PhoneNumber(melding.Gebruiker.Telefoonnummer),
                     from: from,
                     body: boodschap

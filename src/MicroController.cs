@@ -50,7 +50,7 @@ namespace CyveVia.Controllers
         {
             string sql = "DELETE FROM `Raspi` WHERE `raspi_id` = @Id";
 
-            int delete = _dbConnection.Execute(sql, new {Id=id});
+            _dbConnection.Execute(sql, new {Id=id});
 
             return Ok();
         }

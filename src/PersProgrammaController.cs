@@ -56,7 +56,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<string>>> DeletePersprogramma(int id)
         {
             var sql = "DELETE FROM `Pers_programma` WHERE `pers_programma_id` = @Id";
-            var delete = _dbConnection.Execute(sql, new { Id = id });
+            _dbConnection.Execute(sql, new { Id = id });
 
             return Ok();
         }

@@ -76,7 +76,7 @@ namespace CyveVia.Controllers
             foreach (var sensor in sensoren)
             {
                 sql = "UPDATE Sensor SET beschikbaar = @Beschikbaar WHERE sensor_id = @Id;";
-                var rowId = _dbConnection.Execute(sql, sensor);
+                _dbConnection.Execute(sql, sensor);
             }
             return Ok("");
         }
@@ -106,7 +106,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<string>>> DeleteSensor(int id)
         {
             var sql = "DELETE FROM `Sensor` WHERE `sensor_id` = @Id";
-            var delete = _dbConnection.Execute(sql, new { Id = id });
+            _dbConnection.Execute(sql, new { Id = id });
 
             return Ok();
         }

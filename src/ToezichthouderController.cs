@@ -79,7 +79,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<string>>> DeleteToezichthouder(int id)
         {
             string sql = @"DELETE FROM Toezichthouder WHERE toezichthouder_id = @Id";
-            var delete = _dbConnection.Execute(sql, new
+            _dbConnection.Execute(sql, new
             {
                 Id = id,
 

@@ -71,7 +71,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<string>>> DeleteVat(int id)
         {
             string sql = @"DELETE FROM `Vat` WHERE `vat_id` = @Id";
-            var delete = _dbConnection.Execute(sql, new
+            _dbConnection.Execute(sql, new
             {
                 Id = id,
 

@@ -92,7 +92,7 @@ namespace CyveVia.Controllers
 
                         PhoneNumber to = new PhoneNumber(gebruiker.Telefoonnummer);
                         PhoneNumber from = new PhoneNumber(webInstellingen[4].Waarde);
-                        var message = MessageResource.Create(
+                        MessageResource.Create(
                             to,
                             from: from,
                             body: "Bravo het is je gelukt! Er zullen smsen verstuurt worden als alarmen afgaan."

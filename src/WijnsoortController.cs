@@ -45,7 +45,7 @@ namespace CyveVia.Controllers
         {
             string sql = "DELETE FROM Wijn_soort WHERE wijnsoort_id = @Id";
 
-            var delete = _dbConnection.Execute(sql, new { Id = id });
+            _dbConnection.Execute(sql, new { Id = id });
 
             return Ok();
         }
