@@ -52,7 +52,7 @@ namespace CyveVia.Controllers
                             FROM Sensor as s
                             LEFT JOIN Sensortype as st ON st.sensor_type_id=s.sensor_type_id WHERE s.vat_id = @VatId";
 
-            List<Sensor> result = _dbConnection.Query<Sensor, SensorType, Sensor>(
+            return _dbConnection.Query<Sensor, SensorType, Sensor>(
                 sql,
                 (sensor, sensorType) => {
                     sensor.SensorType = sensorType;
@@ -60,8 +60,6 @@ namespace CyveVia.Controllers
                 },
                 new { VatId = vatId },
                 splitOn: "Id, Id").ToList();
-
-            return result;
         }
 
         [HttpPost("multipleStatusUpdate")]

@@ -31,11 +31,10 @@ namespace CyveVia.Controllers
                                 WHERE g.actief = true AND t.eind_datum >= NOW()
                                 ORDER BY t.eind_datum DESC";
 
-            var toezichthouder = (await _dbConnection.QueryAsync<Toezichthouder, Gebruiker, Toezichthouder>(sql, (toezichthouder, gebruiker) => {
+            return (await _dbConnection.QueryAsync<Toezichthouder, Gebruiker, Toezichthouder>(sql, (toezichthouder, gebruiker) => {
                     toezichthouder.Gebruiker = gebruiker;
                     return toezichthouder;
                 }, splitOn: "Id, Id")).ToList();
-            return toezichthouder;
         }
 
         [HttpGet("GetAllBetweenNowDate")]
@@ -46,11 +45,10 @@ namespace CyveVia.Controllers
                 LEFT JOIN Gebruiker AS g on g.gebruiker_id = t.gebruiker_id
                 WHERE CURRENT_DATE between start_datum and eind_datum";
 
-            var toezichthouder = (await _dbConnection.QueryAsync<Toezichthouder, Gebruiker, Toezichthouder>(sql, (toezichthouder, gebruiker) => {
+            return (await _dbConnection.QueryAsync<Toezichthouder, Gebruiker, Toezichthouder>(sql, (toezichthouder, gebruiker) => {
                     toezichthouder.Gebruiker = gebruiker;
                     return toezichthouder;
             }, splitOn: "Id, Id")).ToList();
-            return toezichthouder;
         }
 
         [HttpPost("create")]

@@ -25,8 +25,7 @@ namespace CyveVia.Controllers
         public async Task<ActionResult<IEnumerable<Vat>>> GetAllVaten()
         {
             string sql = "SELECT *, vat_id Id, aanmaak_datum AanmaakDatum, raspi_id RaspiId, poort_id PoortId, update_datum UpdateDatum FROM Vat";
-            var vaten = (await _dbConnection.QueryAsync<Vat>(sql)).ToList();
-            return vaten;
+            return (await _dbConnection.QueryAsync<Vat>(sql)).ToList();
         }
 
         [HttpGet("GetAllVatenWithMicroAndPoort")]
@@ -36,20 +35,18 @@ namespace CyveVia.Controllers
                 FROM Vat AS v
                 LEFT JOIN Raspi as r ON r.raspi_id = v.raspi_id
                 LEFT JOIN Raspi_poort as p ON p.poort_id = v.poort_id";
-            var vaten = (await _dbConnection.QueryAsync<Vat, Microcontroller, RaspiPoort, Vat>(sql, (vat, microcontroller, raspipoort) => {
+            return (await _dbConnection.QueryAsync<Vat, Microcontroller, RaspiPoort, Vat>(sql, (vat, microcontroller, raspipoort) => {
                 vat.Microcontroller = microcontroller;
                 vat.RaspiPoort = raspipoort;
                 return vat;
             }, splitOn: "Id, Id, Id")).ToList();
-            return vaten;
         }
 
         [HttpGet("getVatenWhereBeschikbaar")]
         public async Task<ActionResult<IEnumerable<Vat>>> GetAllVatenWhereBeschikbaar()
         {
             string sql = "SELECT *, vat_id Id, aanmaak_datum AanmaakDatum, raspi_id RaspiId, poort_id PoortId, update_datum UpdateDatum FROM Vat WHERE beschikbaar = 1";
-            var vaten = (await _dbConnection.QueryAsync<Vat>(sql)).ToList();
-            return vaten;
+            return (await _dbConnection.QueryAsync<Vat>(sql)).ToList();
         }
 
         [HttpPost("create")]

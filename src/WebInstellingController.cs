@@ -34,9 +34,7 @@ namespace CyveVia.Controllers
         {
             var sql = $@"SELECT web_instelling_id Id, naam, waarde FROM Web_instelling";
 
-            var instellingen = _dbConnection.Query<WebInstelling>(sql).ToList();
-
-            return instellingen;
+            return _dbConnection.Query<WebInstelling>(sql).ToList();
         }
 
         [Authorize]

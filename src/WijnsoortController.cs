@@ -26,8 +26,7 @@ namespace CyveVia.Controllers
         {
             var sql = $@"SELECT wijnsoort_id Id, naam Naam FROM Wijn_soort";
 
-            var result = _dbConnection.Query<Wijnsoort>(sql).ToList();
-            return result;
+            return _dbConnection.Query<Wijnsoort>(sql).ToList();
         }
 
         [HttpPost("create")]
