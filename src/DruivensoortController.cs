@@ -36,8 +36,8 @@ namespace CyveVia.Controllers
             druifParam.AanmaakDatum = System.DateTime.Now;
             string sql = "INSERT INTO Druivensoort (beschrijving, naam, aanmaak_datum, update_datum) " +
                          "Values (@Beschrijving, @Naam, @AanmaakDatum, @UpdateDatum);";
-            var rowId = _dbConnection.Execute(sql, druifParam);
-            return Ok(rowId);
+            var affectedRows = _dbConnection.Execute(sql, druifParam);
+            return Ok(affectedRows);
         }
         
         [HttpDelete("delete/{id}")]

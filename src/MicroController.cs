@@ -40,9 +40,9 @@ namespace CyveVia.Controllers
 
             string sql = "INSERT INTO Raspi (naam, ip) Values (@Naam, @Ip);";
 
-            int rowId = _dbConnection.Execute(sql, microParam);
+            int affectedRows = _dbConnection.Execute(sql, microParam);
 
-            return Ok(rowId);
+            return Ok(affectedRows);
         }
 
         [HttpDelete("delete/{id}")]

@@ -43,8 +43,8 @@ namespace CyveVia.Controllers
             persParam.AanmaakDatum = DateTime.Now;
 
             var sql = "INSERT INTO Pers_programma (omschrijving, aanmaak_datum, update_datum) Values (@Omschrijving, @AanmaakDatum, @UpdateDatum);";
-            var rowId = _dbConnection.Execute(sql, persParam);
-            return Ok(rowId);
+            var affectedRows = _dbConnection.Execute(sql, persParam);
+            return Ok(affectedRows);
         }
 
         /// <summary>

@@ -91,8 +91,8 @@ namespace CyveVia.Controllers
             sensorParam.AanmaakDatum = DateTime.Now;
 
             var sql = "INSERT INTO Sensor (vat_id, sensor_type_id, aansluitpin, beschikbaar, aanmaak_datum) Values (@VatId, @SensorTypeId, @Aansluitpin, @Beschikbaar, @AanmaakDatum);";
-            var rowId = _dbConnection.Execute(sql, sensorParam);
-            return Ok(rowId);
+            var affectedRows = _dbConnection.Execute(sql, sensorParam);
+            return Ok(affectedRows);
         }
 
         /// <summary>

@@ -34,9 +34,9 @@ namespace CyveVia.Controllers
         {
             string sql = "INSERT INTO Wijn_soort (naam) Values (@Naam);";
 
-            var rowId = _dbConnection.Execute(sql, wijnsoortParam);
+            var affectedRows = _dbConnection.Execute(sql, wijnsoortParam);
 
-            return Ok(rowId);
+            return Ok(affectedRows);
         }
 
         [HttpDelete("delete/{id}")]
