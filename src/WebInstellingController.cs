@@ -32,7 +32,7 @@ namespace CyveVia.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<WebInstelling>>> GetWebInstelling()
         {
-            var sql = $@"SELECT web_instelling_id Id, naam, waarde FROM Web_instelling";
+            var sql = @"SELECT web_instelling_id Id, naam, waarde FROM Web_instelling";
 
             return _dbConnection.Query<WebInstelling>(sql).ToList();
         }
@@ -44,11 +44,11 @@ namespace CyveVia.Controllers
             string responseMessage = "";
 
             int gebruikerId = int.Parse(User.FindFirstValue("GebruikerID"));
-            string  sql = $@"SELECT *,gebruiker_id Id, aanmaak_datum AanmaakDatum FROM Gebruiker WHERE gebruiker_id = @GebruikerId";
+            string  sql = @"SELECT *,gebruiker_id Id, aanmaak_datum AanmaakDatum FROM Gebruiker WHERE gebruiker_id = @GebruikerId";
 
             Gebruiker gebruiker = _dbConnection.Query<Gebruiker>(sql, new { GebruikerId = gebruikerId }).FirstOrDefault();
 
-            sql = $@"SELECT web_instelling_id Id, naam, waarde FROM Web_instelling";
+            sql = @"SELECT web_instelling_id Id, naam, waarde FROM Web_instelling";
             List<WebInstelling> webInstellingenDB = _dbConnection.Query<WebInstelling>(sql).ToList();
 
 

@@ -24,7 +24,7 @@ namespace CyveVia.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<Wijnsoort>>> GetAllWijnsoorten()
         {
-            var sql = $@"SELECT wijnsoort_id Id, naam Naam FROM Wijn_soort";
+            var sql = @"SELECT wijnsoort_id Id, naam Naam FROM Wijn_soort";
 
             return _dbConnection.Query<Wijnsoort>(sql).ToList();
         }
