@@ -30,7 +30,9 @@ namespace CyveVia.Controllers
         public async Task<IActionResult> GetNieuweMelding(int alarmId)
         {
             //get melding
-            string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig,\r\n                                g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.telefoonnummer Telefoonnummer, g.actief Actief, g.aanmaak_datum AanmaakDatum,\r\n                                a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
+            string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig," +
+                          " g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.telefoonnummer Telefoonnummer, g.actief Actief, g.aanmaak_datum AanmaakDatum," +
+                          " a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
                           " FROM Melding AS m" +
                           " LEFT JOIN Gebruiker AS g on g.gebruiker_id = m.gebruiker_id" +
                           " LEFT JOIN Alarm AS a on a.alarm_id = m.alarm_id" +
@@ -94,7 +96,9 @@ namespace CyveVia.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<Melding>>> GetAllMeldingen()
         {
-            string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig,\r\n                                g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.actief Actief, g.aanmaak_datum AanmaakDatum,\r\n                                a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
+            string sql = "SELECT m.melding_id Id, m.gebruiker_id GebruikerId, m.boodschap Boodschap, m.alarm_id AlarmId, m.aanmaak_datum AanmaakDatum, m.bevestig Bevestig," +
+                          " g.gebruiker_id Id, g.voornaam Voornaam, g.achternaam Achternaam, g.email Email, g.actief Actief, g.aanmaak_datum AanmaakDatum," +
+                          " a.alarm_id Id, a.sensor_id SensorId, s.sensor_id Id, s.vat_id VatId, v.vat_id Id, v.label" +
                           " FROM Melding AS m" +
                           " LEFT JOIN Gebruiker AS g on g.gebruiker_id = m.gebruiker_id" +
                           " LEFT JOIN Alarm AS a on a.alarm_id = m.alarm_id" +
